@@ -52,7 +52,6 @@ namespace DirectX.Capture
         /// <summary>Setting a window starts the preview in it; null stops it.</summary>
         public PictureBox PreviewWindow
         {
-            get { return previewWindow; }
             set { previewWindow = value; timer.Enabled = value != null; }
         }
 
