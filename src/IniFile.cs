@@ -17,7 +17,7 @@ namespace AltaVo
 
         public void IniWriteValue(string Section, string Key, string Value)
         {
-            List<string> lines = File.Exists(path) ? File.ReadAllLines(path).ToList() : new List<string>();
+            List<string> lines = ReadLines();
             int end;
             int k = Find(lines, Section, Key, out end);
             if (k >= 0)
@@ -39,12 +39,15 @@ namespace AltaVo
         /// </summary>
         public string IniReadValue(string Section, string Key)
         {
-            if (!File.Exists(path))
-                return "";
-            List<string> lines = File.ReadAllLines(path).ToList();
+            List<string> lines = ReadLines();
             int end;
             int k = Find(lines, Section, Key, out end);
             return k < 0 ? "" : lines[k].Substring(lines[k].IndexOf('=') + 1).Trim();
+        }
+
+        private List<string> ReadLines()
+        {
+            return File.Exists(path) ? File.ReadAllLines(path).ToList() : new List<string>();
         }
 
         /// <summary>

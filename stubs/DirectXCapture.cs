@@ -73,7 +73,7 @@ namespace DirectX.Capture
 
         private void NextFrame()
         {
-            Bitmap bmp = new Bitmap(Math.Max(1, previewWindow.Width), Math.Max(1, previewWindow.Height));
+            Bitmap bmp = new Bitmap(previewWindow.Width, previewWindow.Height);
             using (Graphics g = Graphics.FromImage(bmp))
             {
                 g.Clear(Color.SteelBlue);
