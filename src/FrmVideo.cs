@@ -245,7 +245,7 @@ namespace AltaVo
                     {
                         waittimes = 1;
                         timer1.Enabled = false;
-                        CurrentM.monitor.Disconnect();
+                        CurrentM.monitor?.Disconnect();
                     }
                     userBtnLogin2.Text = "开始";
                     userBtnLogin1.Enabled = false;
@@ -291,6 +291,7 @@ namespace AltaVo
         }
 
         private bool isFirst = true;
+        private bool retried = false;
         /// <summary>
         /// 预览下的拍照等待委托方法
         /// </summary>
@@ -321,14 +322,19 @@ namespace AltaVo
                     copyImg();
 
                 }
+                retried = false;
             }
             catch (Exception ex)
             {
-                // On failure the counter is stepped back and another capture requested, so a
-                // failed shot does not use up a number. In the first-frame path isFirst stays
-                // true.
+                // On failure the counter is stepped back, so a failed shot does not use up a
+                // number, and one more capture is requested; a second failure in a row is
+                // reported. In the first-frame path isFirst stays true.
                 this.imgnum--;
-                c.GetImage();
+                retried = !retried;
+                if (retried)
+                    c.GetImage();
+                else
+                    MessageBox.Show("拍照错误：" + ex.Message);
             }
         }
 
@@ -346,6 +352,8 @@ namespace AltaVo
             FrmVideo.BitBlt(dc2, 0, 0, pictureBoxShow.Width, pictureBoxShow.Height, dc1, 0, 0, 13369376);
             gg.ReleaseHdc(dc1);
             g.ReleaseHdc(dc2);
+            g.Dispose();
+            gg.Dispose();
             // The name joins datet, a random number in 80..899999 and imgnum with no separators;
             // datet "093015", t 4521, imgnum 3 gives "09301545213_f.jpg". The tempnkjimg folder
             // must exist.
@@ -373,13 +381,16 @@ namespace AltaVo
             FrmVideo.BitBlt(dc2, 0, 0, pictureBoxShow.Width, pictureBoxShow.Height, dc1, 0, 0, 13369376);
             gg.ReleaseHdc(dc1);
             g.ReleaseHdc(dc2);
+            g.Dispose();
+            gg.Dispose();
             img.Save(path + "\\" + datet + t.ToString() + imgnum.ToString() + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
             img.Dispose();
             Image imgb = Image.FromFile(path + "\\" + datet + t.ToString() + imgnum.ToString() + ".jpg");
             FrView f = new FrView(imgb);
             f.MdiParent = fmain;
-            // The preview is closed immediately, but the JPEG stays on disk.
+            // The preview is closed immediately and its image released, but the JPEG stays on disk.
             f.Close();
+            imgb.Dispose();
         }
 
         public void userBtnLogin1_Click(object sender, EventArgs e)
@@ -431,7 +442,7 @@ namespace AltaVo
                 {
                     waittimes = 1;
                     timer1.Enabled = false;
-                    CurrentM.monitor.Disconnect();
+                    CurrentM.monitor?.Disconnect();
                 }
                 userBtnLogin2.Text = "开始";
                 userBtnLogin1.Enabled = false;

@@ -1,8 +1,9 @@
 // Stand-in for Interop.hhdusbmcLib, the COM interop of a Windows USB monitoring control that no
-// registry here serves; no USB device is attached here. Its devices are those of the devices file
-// (see DeviceFile), all present, Key being the device path. The devices' packets are input: each
-// line on the program's standard input is one packet as hex bytes ("02 01 00 01"), handed on a
-// background thread to the listeners of every connected monitor. InstallLicense always refuses.
+// registry here serves; no USB device is attached here. Its devices are the USB devices of the
+// devices file (see DeviceFile), those whose path holds "usb", all present, Key being the path.
+// The devices' packets are input: each line on the program's standard input is one packet as hex
+// bytes ("02 01 00 01"), handed on a background thread to the listeners of every connected
+// monitor. InstallLicense always refuses.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -44,7 +45,7 @@ namespace Interop.hhdusbmcLib
 
         public IEnumerable Devices
         {
-            get { return Stubs.DeviceFile.Read().Select(d => new Device { Name = d[0], Key = d[1], Present = true }).ToArray(); }
+            get { return Stubs.DeviceFile.Read().Where(d => d[1].ToLower().Contains("usb")).Select(d => new Device { Name = d[0], Key = d[1], Present = true }).ToArray(); }
         }
 
         public Monitoring CreateMonitor()

@@ -42,6 +42,7 @@ public class FrmVideoTests : IDisposable
 
     public void Dispose()
     {
+        video?.Close();
         main?.Close();
         closer.Dispose();
         foreach (string f in PhotoFiles())
@@ -196,7 +197,7 @@ public class FrmVideoTests : IDisposable
     [Fact]
     public void ACameraWithoutAUsbPathFallsBackToAPresentDevice()
     {
-        Open("[select]\nindex=0\n", @"Virtual Camera|\\?\root#image#0000#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global");
+        Open("[select]\nindex=0\n", @"USB Camera|USB\VID_1908&PID_2311\6&1F0B5C9A&0&0000");
         Click("userBtnLogin2", 500);
 
         Monitoring.Receive(new byte[] { 2, 1, 0, 1 });
@@ -204,6 +205,17 @@ public class FrmVideoTests : IDisposable
 
         Assert.Equal(new[] { "加载设备按钮不确定，请仅连接使用内窥镜设备！" }, messages);
         Assert.Single(Previews());
+    }
+
+    [Fact]
+    public void ACameraThatIsNoUsbDevicePreviewsWithoutTheButtonAndStops()
+    {
+        Open("[select]\nindex=0\n", @"Virtual Camera|\\?\root#image#0000#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global");
+        Click("userBtnLogin2", 500);
+        Click("userBtnLogin2", 300);
+
+        Assert.Equal(new[] { "未能加载到设备按钮！" }, messages);
+        Assert.Equal("开始", Get<Button>("userBtnLogin2").Text);
     }
 
     [Fact]
