@@ -50,9 +50,9 @@ namespace AltaVo
         {
             components = new System.ComponentModel.Container();
             this.pictureBoxShow = new System.Windows.Forms.PictureBox();
-            this.userBtnLogin1 = new System.Windows.Forms.Button();
+            this.btnPhoto = new System.Windows.Forms.Button();
             this.comboBox1 = new System.Windows.Forms.ComboBox();
-            this.userBtnLogin2 = new System.Windows.Forms.Button();
+            this.btnStartStop = new System.Windows.Forms.Button();
             this.timer1 = new System.Windows.Forms.Timer(this.components);
             this.timer2 = new System.Windows.Forms.Timer(this.components);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBoxShow)).BeginInit();
@@ -67,19 +67,19 @@ namespace AltaVo
             this.pictureBoxShow.TabIndex = 0;
             this.pictureBoxShow.TabStop = false;
             // 
-            // userBtnLogin1
+            // btnPhoto
             // 
-            this.userBtnLogin1.BackColor = System.Drawing.Color.Transparent;
-            this.userBtnLogin1.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
-            this.userBtnLogin1.Enabled = false;
-            this.userBtnLogin1.Font = new System.Drawing.Font("微软雅黑", 10F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
-            this.userBtnLogin1.Location = new System.Drawing.Point(394, 382);
-            this.userBtnLogin1.Name = "userBtnLogin1";
-            this.userBtnLogin1.Size = new System.Drawing.Size(110, 38);
-            this.userBtnLogin1.TabIndex = 1;
-            this.userBtnLogin1.Text = "拍照";
-            this.userBtnLogin1.UseVisualStyleBackColor = false;
-            this.userBtnLogin1.Click += new System.EventHandler(this.userBtnLogin1_Click);
+            this.btnPhoto.BackColor = System.Drawing.Color.Transparent;
+            this.btnPhoto.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
+            this.btnPhoto.Enabled = false;
+            this.btnPhoto.Font = new System.Drawing.Font("微软雅黑", 10F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
+            this.btnPhoto.Location = new System.Drawing.Point(394, 382);
+            this.btnPhoto.Name = "btnPhoto";
+            this.btnPhoto.Size = new System.Drawing.Size(110, 38);
+            this.btnPhoto.TabIndex = 1;
+            this.btnPhoto.Text = "拍照";
+            this.btnPhoto.UseVisualStyleBackColor = false;
+            this.btnPhoto.Click += new System.EventHandler(this.btnPhoto_Click);
             // 
             // comboBox1
             // 
@@ -90,18 +90,18 @@ namespace AltaVo
             this.comboBox1.Size = new System.Drawing.Size(264, 20);
             this.comboBox1.TabIndex = 3;
             // 
-            // userBtnLogin2
+            // btnStartStop
             // 
-            this.userBtnLogin2.BackColor = System.Drawing.Color.Transparent;
-            this.userBtnLogin2.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
-            this.userBtnLogin2.Font = new System.Drawing.Font("微软雅黑", 10F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
-            this.userBtnLogin2.Location = new System.Drawing.Point(280, 382);
-            this.userBtnLogin2.Name = "userBtnLogin2";
-            this.userBtnLogin2.Size = new System.Drawing.Size(110, 38);
-            this.userBtnLogin2.TabIndex = 4;
-            this.userBtnLogin2.Text = "开始";
-            this.userBtnLogin2.UseVisualStyleBackColor = false;
-            this.userBtnLogin2.Click += new System.EventHandler(this.userBtnLogin2_Click);
+            this.btnStartStop.BackColor = System.Drawing.Color.Transparent;
+            this.btnStartStop.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
+            this.btnStartStop.Font = new System.Drawing.Font("微软雅黑", 10F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(134)));
+            this.btnStartStop.Location = new System.Drawing.Point(280, 382);
+            this.btnStartStop.Name = "btnStartStop";
+            this.btnStartStop.Size = new System.Drawing.Size(110, 38);
+            this.btnStartStop.TabIndex = 4;
+            this.btnStartStop.Text = "开始";
+            this.btnStartStop.UseVisualStyleBackColor = false;
+            this.btnStartStop.Click += new System.EventHandler(this.btnStartStop_Click);
             // 
             // timer1
             // 
@@ -115,9 +115,9 @@ namespace AltaVo
             // FrmVideo
             // 
             this.ClientSize = new System.Drawing.Size(516, 423);
-            this.Controls.Add(this.userBtnLogin2);
+            this.Controls.Add(this.btnStartStop);
             this.Controls.Add(this.comboBox1);
-            this.Controls.Add(this.userBtnLogin1);
+            this.Controls.Add(this.btnPhoto);
             this.Controls.Add(this.pictureBoxShow);
             this.Name = "FrmVideo";
             this.Text = "内窥镜拍照";
@@ -132,8 +132,8 @@ namespace AltaVo
         private PictureBox pictureBoxShow;
 
         private ComboBox comboBox1;
-        private Button userBtnLogin2;
-        public Button userBtnLogin1;
+        private Button btnStartStop;
+        public Button btnPhoto;
         private Timer timer1;
 
         private Timer timer2;

@@ -130,13 +130,13 @@ namespace AltaVo
 
         }
 
-        private void userBtnLogin2_Click(object sender, EventArgs e)
+        private void btnStartStop_Click(object sender, EventArgs e)
         {
             try
             {
                 // The button text doubles as the state: "开始" means stopped. Renaming it breaks the
                 // toggle.
-                if (userBtnLogin2.Text == "开始")
+                if (btnStartStop.Text == "开始")
                 {
                     // The index is persisted before the null check, so -1 can be stored.
                     new IniFile(FRMainFrame.iniPath).IniWriteValue("select", "index", comboBox1.SelectedIndex.ToString());
@@ -151,7 +151,7 @@ namespace AltaVo
                     c.PriViewVideo(this.pictureBoxShow, currentDvFilter, GetNewImageEventHandle);
 
                     string filterMonker = currentDvFilter.MonikerString.ToLower();
-                    userBtnLogin2.Text = "停止";
+                    btnStartStop.Text = "停止";
 
                     if (CanUseUsb)
                     {
@@ -232,8 +232,8 @@ namespace AltaVo
                         waittimes = 1;
                         timer1.Enabled = true;
                     }
-                    userBtnLogin1.Enabled = true;
-                    userBtnLogin1.Focus();
+                    btnPhoto.Enabled = true;
+                    btnPhoto.Focus();
                 }
                 else
                 {
@@ -247,8 +247,8 @@ namespace AltaVo
                         timer1.Enabled = false;
                         CurrentM.monitor?.Disconnect();
                     }
-                    userBtnLogin2.Text = "开始";
-                    userBtnLogin1.Enabled = false;
+                    btnStartStop.Text = "开始";
+                    btnPhoto.Enabled = false;
                 }
 
 
@@ -393,7 +393,7 @@ namespace AltaVo
             imgb.Dispose();
         }
 
-        public void userBtnLogin1_Click(object sender, EventArgs e)
+        public void btnPhoto_Click(object sender, EventArgs e)
         {
             try
             {
@@ -444,8 +444,8 @@ namespace AltaVo
                     timer1.Enabled = false;
                     CurrentM.monitor?.Disconnect();
                 }
-                userBtnLogin2.Text = "开始";
-                userBtnLogin1.Enabled = false;
+                btnStartStop.Text = "开始";
+                btnPhoto.Enabled = false;
             }
             catch (Exception ex)
             {

@@ -100,11 +100,11 @@ public class FrmVideoTests : IDisposable
     {
         Open(null, Endoscope);
 
-        Click("userBtnLogin2", 300);
+        Click("btnStartStop", 300);
 
         Assert.Equal(new[] { "先选择内窥镜！" }, messages);
         Assert.Equal("-1", SavedIndex());
-        Assert.Equal("开始", Get<Button>("userBtnLogin2").Text);
+        Assert.Equal("开始", Get<Button>("btnStartStop").Text);
     }
 
     [Fact]
@@ -115,20 +115,20 @@ public class FrmVideoTests : IDisposable
 
         for (int round = 0; round < 2; round++)
         {
-            Click("userBtnLogin2", 500);
+            Click("btnStartStop", 500);
             Image frame = show.Image;
             Pump(300);
             Assert.NotNull(frame);
             Assert.NotSame(frame, show.Image);
-            Assert.Equal("停止", Get<Button>("userBtnLogin2").Text);
-            Assert.True(Get<Button>("userBtnLogin1").Enabled);
+            Assert.Equal("停止", Get<Button>("btnStartStop").Text);
+            Assert.True(Get<Button>("btnPhoto").Enabled);
 
-            Click("userBtnLogin2", 300);
+            Click("btnStartStop", 300);
             frame = show.Image;
             Pump(300);
             Assert.Same(frame, show.Image);
-            Assert.Equal("开始", Get<Button>("userBtnLogin2").Text);
-            Assert.False(Get<Button>("userBtnLogin1").Enabled);
+            Assert.Equal("开始", Get<Button>("btnStartStop").Text);
+            Assert.False(Get<Button>("btnPhoto").Enabled);
         }
         Assert.Equal("0", SavedIndex());
         Assert.Empty(messages);
@@ -138,15 +138,15 @@ public class FrmVideoTests : IDisposable
     public void TakePhotoSavesJpegsOfThePreviewAndShowsThemInTheMainWindow()
     {
         Open("[select]\nindex=0\n", Endoscope);
-        Click("userBtnLogin2", 500);
+        Click("btnStartStop", 500);
 
-        Click("userBtnLogin1");
+        Click("btnPhoto");
         Assert.Equal(new[] { "图片预览【1】" }, Previews());
         string[] files = PhotoFiles();
         Assert.Equal(2, files.Length);
         Assert.Single(files, f => f.EndsWith("_f.jpg"));
 
-        Click("userBtnLogin1");
+        Click("btnPhoto");
         Assert.Equal(new[] { "图片预览【1】", "图片预览【2】" }, Previews().OrderBy(t => t));
         Assert.Equal(3, PhotoFiles().Length);
         using (Bitmap photo = new Bitmap(files.First(f => f.EndsWith("_f.jpg"))))
@@ -161,7 +161,7 @@ public class FrmVideoTests : IDisposable
     public void ClosingTheWindowTearsTheCaptureDown()
     {
         Open("[select]\nindex=0\n", Endoscope);
-        Click("userBtnLogin2", 500);
+        Click("btnStartStop", 500);
         PictureBox show = Get<PictureBox>("pictureBoxShow");
 
         video.Close();
@@ -176,7 +176,7 @@ public class FrmVideoTests : IDisposable
     public void TheEndoscopeButtonTakesAPhotoOnlyWhenPressedWhileStarted()
     {
         Open("[select]\nindex=0\n", Endoscope);
-        Click("userBtnLogin2", 500);
+        Click("btnStartStop", 500);
 
         Monitoring.Receive(new byte[] { 2, 1, 0, 1 });
         Pump(1500);
@@ -187,7 +187,7 @@ public class FrmVideoTests : IDisposable
         Pump(700);
         Assert.Single(Previews());
 
-        Click("userBtnLogin2", 300);
+        Click("btnStartStop", 300);
         Monitoring.Receive(new byte[] { 2, 1, 0, 1 });
         Pump(700);
         Assert.Single(Previews());
@@ -198,7 +198,7 @@ public class FrmVideoTests : IDisposable
     public void ACameraWithoutAUsbPathFallsBackToAPresentDevice()
     {
         Open("[select]\nindex=0\n", @"USB Camera|USB\VID_1908&PID_2311\6&1F0B5C9A&0&0000");
-        Click("userBtnLogin2", 500);
+        Click("btnStartStop", 500);
 
         Monitoring.Receive(new byte[] { 2, 1, 0, 1 });
         Pump(1500);
@@ -211,11 +211,11 @@ public class FrmVideoTests : IDisposable
     public void ACameraThatIsNoUsbDevicePreviewsWithoutTheButtonAndStops()
     {
         Open("[select]\nindex=0\n", @"Virtual Camera|\\?\root#image#0000#{65e8773d-8f56-11d0-a3b9-00a0c9223196}\global");
-        Click("userBtnLogin2", 500);
-        Click("userBtnLogin2", 300);
+        Click("btnStartStop", 500);
+        Click("btnStartStop", 300);
 
         Assert.Equal(new[] { "未能加载到设备按钮！" }, messages);
-        Assert.Equal("开始", Get<Button>("userBtnLogin2").Text);
+        Assert.Equal("开始", Get<Button>("btnStartStop").Text);
     }
 
     [Fact]
@@ -233,13 +233,13 @@ public class FrmVideoTests : IDisposable
             File.Delete(licence);
         }
         Assert.Single(messages, m => m.StartsWith("不能使用设备按钮"));
-        Click("userBtnLogin2", 500);
+        Click("btnStartStop", 500);
 
         Monitoring.Receive(new byte[] { 2, 1, 0, 1 });
         Pump(700);
         Assert.Empty(Previews());
 
-        Click("userBtnLogin1");
+        Click("btnPhoto");
         Assert.Single(Previews());
     }
 
