@@ -159,10 +159,8 @@ namespace AltaVo
                         Device d = null;
                         Device dn = null;
                         Device d0 = null;
-                        int nnn = 0;
                         foreach (Device device in mc.Devices)
                         {
-                            nnn++;
                             if (device.Present)
                             {
                                 this.TopMost = false;
@@ -216,8 +214,6 @@ namespace AltaVo
                             }
 
                         }
-                        string name = d.Name;
-
                         // 为每个监控创建一个监视点
                         Listener listener = new Listener(this, m);
                         // 将监视点关联到监控上。
@@ -304,8 +300,6 @@ namespace AltaVo
                     return;
                 if (pic.Image == null)
                     return;
-                Random r = new Random();
-                int t = r.Next(80, 900000);
                 // The first frame after the form opens is saved and its preview closed at once,
                 // imgnum is reset so kept shots number from 1, and timer2 requests a second frame
                 // 400 ms later that goes through copyImg.
