@@ -343,7 +343,7 @@ namespace AltaVo
             Graphics g = Graphics.FromImage(img);
             IntPtr dc1 = gg.GetHdc();
             IntPtr dc2 = g.GetHdc();
-            FrmVideo.BitBlt(dc2, 0, 0, pictureBoxShow.Width, pictureBoxShow.Height, dc1, 0, 0, 13369376);
+            FrmVideo.BitBlt(dc2, 0, 0, pictureBoxShow.Width, pictureBoxShow.Height, dc1, 0, 0, (int)CopyPixelOperation.SourceCopy);
             gg.ReleaseHdc(dc1);
             g.ReleaseHdc(dc2);
             g.Dispose();
@@ -372,7 +372,7 @@ namespace AltaVo
             Graphics g = Graphics.FromImage(img);
             IntPtr dc1 = gg.GetHdc();
             IntPtr dc2 = g.GetHdc();
-            FrmVideo.BitBlt(dc2, 0, 0, pictureBoxShow.Width, pictureBoxShow.Height, dc1, 0, 0, 13369376);
+            FrmVideo.BitBlt(dc2, 0, 0, pictureBoxShow.Width, pictureBoxShow.Height, dc1, 0, 0, (int)CopyPixelOperation.SourceCopy);
             gg.ReleaseHdc(dc1);
             g.ReleaseHdc(dc2);
             g.Dispose();
