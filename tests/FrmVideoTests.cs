@@ -12,7 +12,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// The jobs of the endoscope window, through FrmVideo as FRMainFrame opens it, clicking the
+/// What the endoscope window does, through FrmVideo as FRMainFrame opens it, clicking the
 /// buttons by their control names. Message boxes are closed by a timer and their texts kept.
 /// </summary>
 public class FrmVideoTests : IDisposable
